@@ -1,0 +1,13 @@
+using System;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+
+namespace Plugins.Socket;
+
+public class SocketStatusProvider : ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking.IApplicationStatusProvider
+{
+    public ApplicationStatus? GetApplicationStatus(ActiveProcess process, IntPtr windowHandle)
+    {
+        var isPrivate = DocumentSocketServer.IsPrivate(process.ProcessName, process.ProcessId);
+        return isPrivate ? ApplicationStatus.ActiveNotPublic : ApplicationStatus.Active;
+    }
+}
