@@ -27,6 +27,9 @@ namespace Plugins.Socket
             DocumentCacheById = new LruCache<int?, BrowserMessage>(null, TimeSpan.FromMinutes(WebSocketPluginSettings.CacheLifetime));
             this.CacheCleanupTimer();
             DocumentCacheByProcessName = new LruCache<string, BrowserMessage>(null, TimeSpan.FromMinutes(WebSocketPluginSettings.CacheLifetime));
+            _server = new WebSocketServer(_port);
+            _server.AddWebSocketService<DocumentExtension>("/");
+            _server.Start();
 
             Timer t = new Timer();
             t.AutoReset = true;

@@ -1,0 +1,14 @@
+// Stand-in for the host program's assemblies: the plug-in types that src/ uses.
+using System;
+
+namespace Finkit.ManicTime.Shared.Plugins;
+
+[AttributeUsage(AttributeTargets.Class)]
+public class PluginAttribute : Attribute
+{
+}
+
+public interface IServiceRegistry
+{
+    void RegisterInstance<T>(T instance);
+}
