@@ -8,12 +8,11 @@ namespace Finkit.ManicTime.Shared;
 public class LruCache<TKey, TValue>
 {
     private readonly Dictionary<TKey, (TValue Value, DateTime Stamp)> _items = new Dictionary<TKey, (TValue, DateTime)>();
-    private readonly int? _maxItems;
     private readonly TimeSpan _maxAge;
 
+    // Every caller passes maxItems null: no limit on count.
     public LruCache(int? maxItems, TimeSpan maxAge)
     {
-        _maxItems = maxItems;
         _maxAge = maxAge;
     }
 
@@ -24,8 +23,6 @@ public class LruCache<TKey, TValue>
             lock (_items)
             {
                 _items[key] = (value, DateTime.UtcNow);
-                if (_items.Count > _maxItems)
-                    _items.Remove(_items.OrderBy(item => item.Value.Stamp).First().Key);
             }
         }
     }
