@@ -3,7 +3,6 @@ using System;
 
 namespace Finkit.ManicTime.Shared.Plugins;
 
-[AttributeUsage(AttributeTargets.Class)]
 public class PluginAttribute : Attribute
 {
 }

@@ -4,7 +4,6 @@ using System.Threading;
 using Example;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Newtonsoft.Json;
-using Plugins.Socket;
 using WebSocketSharp;
 using Xunit;
 
