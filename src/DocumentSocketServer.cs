@@ -49,25 +49,20 @@ namespace Plugins.Socket
         private static DocumentInfo GetDocument(BrowserMessage output)
         {
             var documentType = output.DocumentType;
-            string documentName;
             if (documentType == null)
             {
                 return DocumentSocketServer.GetDocumentFromUrl(output);
             }
 
 
-            var doc = output.Document;
-            documentName = output.DocumentName;
-            if ((documentName = documentName ?? DocumentSocketServer.GetUrl(doc, documentType)) == null)
+            var documentName = output.DocumentName ?? DocumentSocketServer.GetUrl(output.Document, documentType);
+            if (documentName == null)
                 return null;
-            documentType = output.DocumentType;
 
-            string str;
-            if ((str = output.DocumentGroup) == null)
-                str = DocumentSocketServer.GetDocumentGroupName(documentName, documentType);
+            var documentGroup = output.DocumentGroup ?? DocumentSocketServer.GetDocumentGroupName(documentName, documentType);
             return new DocumentInfo()
             {
-                DocumentGroupName = str,
+                DocumentGroupName = documentGroup,
                 DocumentName = documentName,
                 DocumentType = documentType,
                 Title = output.Title

@@ -12,12 +12,7 @@ namespace Plugins.Socket
         }
         public DocumentInfo GetDocument(ApplicationInfo application)
         {
-            var doc = Plugins.Socket.DocumentSocketServer.GetDocument(application.ProcessName, application.ProcessId);
-            if (doc == null)
-            {
-                return null;
-            }
-            return doc;
+            return DocumentSocketServer.GetDocument(application.ProcessName, application.ProcessId);
         }
     }
 }
