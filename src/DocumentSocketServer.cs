@@ -31,11 +31,11 @@ namespace Plugins.Socket
             _server.AddWebSocketService<DocumentExtension>("/");
             _server.Start();
 
-            Timer t = new Timer();
-            t.AutoReset = true;
-            t.Interval = 5000;
-            t.Elapsed += CacheCleanupTimer;
-            t.Start();
+            Timer timer = new Timer();
+            timer.AutoReset = true;
+            timer.Interval = 5000;
+            timer.Elapsed += CacheCleanupTimer;
+            timer.Start();
         }
         public static DocumentInfo GetDocument(string processName, int? processId)
         {
