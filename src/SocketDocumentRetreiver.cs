@@ -2,7 +2,7 @@ using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 
 namespace Plugins.Socket
 {
-    public class SocketDocumentRetreiver : ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking.IDocumentRetreiver
+    public class SocketDocumentRetreiver : IDocumentRetreiver
     {
         private DocumentSocketServer _server;
 

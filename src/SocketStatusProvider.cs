@@ -3,7 +3,7 @@ using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 
 namespace Plugins.Socket;
 
-public class SocketStatusProvider : ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking.IApplicationStatusProvider
+public class SocketStatusProvider : IApplicationStatusProvider
 {
     public ApplicationStatus? GetApplicationStatus(ActiveProcess process, IntPtr windowHandle)
     {
